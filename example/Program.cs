@@ -27,10 +27,11 @@ namespace ActivityManagementExample
             parms.addParameter("@Writer", SqlDbType.NVarChar, 50, "张三");
             parms.addParameter("@Checker", SqlDbType.NVarChar, 50, "李四");
             parms.addParameter("@WriterID", SqlDbType.BigInt, 8, 1L);
+            parms.addParameter("@Pending", SqlDbType.BigInt, 8, 0L);
             Print("departments, users and an upload", DataSource.Execute(
                 "insert into System_Department (DepartmentName, AncestorName) values (@Office, @Company), (@Workshop, @Company)"
                 + " insert into System_Users (UserName) values (@Writer), (@Checker)"
-                + " insert into System_File (FileID, CreateUserID) values (0, @WriterID)", parms));
+                + " insert into System_File (FileID, CreateUserID) values (@Pending, @WriterID)", parms));
 
             Plan plan = new Plan();
             Print("Plan.Insert", plan.Insert(new Hashtable { ["Month"] = "2026-05", ["DateBegin"] = "2026-05-01", ["DateEnd"] = "2026-05-31", ["Theme"] = "安全生产月", ["Kind"] = "安全", ["Form"] = "讲座", ["Type"] = "1" }, out long planID), planID);
