@@ -203,6 +203,9 @@ namespace ActivityManagementLib
             sqlSB.AppendLine("from  Activity_PlanArrangement a");
             sqlSB.AppendLine("     left join Activity_ActivitySummary b on a.ID=b.PlanArrangementID");
             sqlSB.AppendLine("     left join Activity_Plan c on a.PlanID=c.ID");
+            sqlSB.AppendLine("     left join System_Department d on d.DepartmentID=a.DepartmentID");
+            sqlSB.AppendLine("     left join System_Users ck on b.CheckUserID=ck.UserID");
+            sqlSB.AppendLine("     left join System_Users w on b.WriteUserID=w.UserID");
             sqlSB.AppendLine("where 1=1 " + condition);
 
 

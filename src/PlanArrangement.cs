@@ -262,7 +262,8 @@ namespace ActivityManagementLib
             sb.AppendLine("");
             sb.AppendLine("select COUNT(*) from Activity_PlanArrangement a");
             sb.AppendLine("         left join System_Department b on a.DepartmentID =b.DepartmentID");
-            sb.AppendLine("         left join Activity_Plan c on c.ID=a.PlanID  where 1=1 " + condition);
+            sb.AppendLine("         left join Activity_Plan c on c.ID=a.PlanID");
+            sb.AppendLine("         left join System_Users d on d.UserID=a.CreateUserID  where 1=1 " + condition);
 
             DataSet ds = new DataSet();
             COSystemLib.DataSource.Query(sb.ToString(), ds);

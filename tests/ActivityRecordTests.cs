@@ -101,6 +101,8 @@ namespace ActivityManagementLib.Tests
             DataTable page = Of(kind).GetByQuery(10, 0, "", "", out total);
 
             Assert.Equal(2, total);
+            Of(kind).GetByQuery(10, 0, " and w.UserName = '李四'", "", out total);
+            Assert.Equal(1, total);
             Assert.Equal(new object[] { open, 0L }, new[] { page.Rows[0]["PlanArrangementID1"], page.Rows[0]["Is" + kind] });
             Assert.Equal(new object[] { done, id, "李四", "张三", "办公室" },
                 new[] { page.Rows[1]["PlanArrangementID1"], page.Rows[1]["Is" + kind], page.Rows[1]["WriteUserName"], page.Rows[1]["CheckUserName"], page.Rows[1]["DepartmentName"] });

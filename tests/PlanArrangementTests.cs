@@ -116,6 +116,8 @@ namespace ActivityManagementLib.Tests
             Assert.Equal(new object[] { "一车间", "公司", "张三", "安全生产月" },
                 new[] { page.Rows[0]["DepartmentName"], page.Rows[0]["DepartmentAncestorName"], page.Rows[0]["CreateUserName"], page.Rows[0]["ActivityTheme"] });
             Assert.Equal(2, total);
+            arrangement.GetByQuery(10, 0, " and d.UserName = '张三'", "", out total);
+            Assert.Equal(2, total);
             Assert.Equal(new[] { first }, IDs(arrangement.GetByQuery(10, 0, " and a.DepartmentID = 1", "")));
             Assert.Equal(1, arrangement.GetByQueryCount(" and a.DepartmentID = 2"));
         }
