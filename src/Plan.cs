@@ -221,7 +221,7 @@ namespace ActivityManagementLib
                     }
                 }
             }
-            return string.Join(",", list.ToArray());
+            return list.Count > 0 ? string.Join(",", list.ToArray()) : "null"; // in(null) matches no row
         }
     }
 }

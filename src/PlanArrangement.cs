@@ -216,6 +216,10 @@ namespace ActivityManagementLib
 
         private static string ToIdList(string ids)
         {
+            if (string.IsNullOrEmpty(ids))
+            {
+                return "null"; // in(null) matches no row
+            }
             return string.Join(",", (ids ?? "").Split(',')
                 .Select(p => long.Parse(p.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture))
                 .ToArray());

@@ -85,6 +85,7 @@ namespace ActivityManagementLib.Tests
 
             Assert.Equal(0, Of(kind).Delete(first + "," + second).Code);
             Assert.Equal(0, Of(kind).Delete(third).Code);
+            Assert.Equal(0, Of(kind).Delete("").Code);
             AssertRefused("已审核" + Name(kind) + "，不能删除！", Of(kind).Delete(checkedOne.ToString()));
 
             Assert.Equal(1, Of(kind).GetByQueryCount(""));

@@ -87,6 +87,7 @@ namespace ActivityManagementLib.Tests
 
             Assert.Equal(0, arrangement.Delete(first + "," + second).Code);
             Assert.Equal(0, arrangement.Delete(third).Code);
+            Assert.Equal(0, arrangement.Delete("").Code);
 
             Assert.Equal(new[] { kept }, IDs(Sql("select ID from Activity_PlanArrangement")));
         }

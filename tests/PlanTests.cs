@@ -40,6 +40,7 @@ namespace ActivityManagementLib.Tests
 
             Assert.Equal(0, plan.Delete(first + "," + second).Code);
             Assert.Equal(0, plan.Delete(third).Code);
+            Assert.Equal(0, plan.Delete("").Code);
 
             Assert.Equal(new[] { kept }, Sql("select ID from Activity_Plan").Rows.Cast<DataRow>().Select(r => (long)r["ID"]));
         }
