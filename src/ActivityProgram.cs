@@ -54,7 +54,7 @@ namespace ActivityManagementLib
             }
             DataTable li_id = new DataTable();
             ReturnCode rvalue = DataSource.Query(sqlSB.ToString(), null, li_id);
-            id = PublicFuction.CNullToInt64(li_id.Rows[0][0]);
+            id = li_id.Rows.Count > 0 ? PublicFuction.CNullToInt64(li_id.Rows[0][0]) : 0;
             return rvalue;
         }
 

@@ -53,7 +53,7 @@ namespace ActivityManagementLib
             }
             DataTable dt = new DataTable();
             ReturnCode code = COSystemLib.DataSource.Query(sb.ToString(), null, dt);
-            id = PublicFuction.CNullToInt64(dt.Rows[0][0]);
+            id = dt.Rows.Count > 0 ? PublicFuction.CNullToInt64(dt.Rows[0][0]) : 0;
             return code;
         }
 

@@ -42,6 +42,9 @@ namespace ActivityManagementLib.Tests
 
             Assert.Equal(42L, Row(kind, id)["FileID"]);
             Assert.Equal(new long[] { 42, 42, 5, 0 }, Sql("select FileID from System_File order by ID").Rows.Cast<DataRow>().Select(r => (long)r[0]));
+            long none;
+            Assert.NotEqual(0, Of(kind).Insert(new Hashtable(), out none).Code);
+            Assert.Equal(0, none);
         }
 
         [Theory, MemberData(nameof(Kinds))]

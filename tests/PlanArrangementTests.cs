@@ -24,6 +24,8 @@ namespace ActivityManagementLib.Tests
             DataRow row = Sql("select * from Activity_PlanArrangement where ID = @p0", id).Rows[0];
             Assert.Equal(2L, row["DepartmentID"]);
             Assert.Equal(0L, row["IsChecked"]);
+            Assert.NotEqual(0, arrangement.Insert(new Hashtable(), out long none).Code);
+            Assert.Equal(0, none);
         }
 
         [Fact]

@@ -18,6 +18,8 @@ namespace ActivityManagementLib.Tests
             Assert.Equal("O'Brien", row["Theme"]);
             Assert.Equal(System.DBNull.Value, row["Kind"]);
             Assert.NotEqual(id, AddPlan());
+            Assert.NotEqual(0, plan.Insert(new Hashtable(), out long none).Code);
+            Assert.Equal(0, none);
         }
 
         [Fact]

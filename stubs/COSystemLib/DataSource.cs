@@ -55,6 +55,11 @@ namespace COSystemLib
                     sql = Command(conn, "select Body from COSystemLib_Procedure where Name = @name", name).ExecuteScalar() as string
                         ?? throw new InvalidOperationException("Could not find stored procedure '" + procName + "'.");
                 }
+                if (string.IsNullOrEmpty(sql))
+                {
+                    // as with SqlCommand, an empty command text is an error
+                    throw new InvalidOperationException("The command text has not been set.");
+                }
                 TSqlScript script = (TSqlScript)new TSql160Parser(true).Parse(new StringReader(sql), out IList<ParseError> errors);
                 if (errors.Count > 0)
                 {
