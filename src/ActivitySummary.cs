@@ -95,8 +95,7 @@ namespace ActivityManagementLib
             {
                 sqlSB.AppendLine(" where ID=" + id);
             }
-            ReturnCode result_code = DataSource.Execute(sqlSB.ToString(), null);
-            return result_code;
+            return DataSource.Execute(sqlSB.ToString(), null);
         }
 
         /// <summary>
@@ -129,9 +128,7 @@ namespace ActivityManagementLib
         /// <returns></returns>
         public ReturnCode Delete(long id)
         {
-            ReturnCode rvalue = new ReturnCode();
-            rvalue = DataSource.Execute("Delete from Activity_ActivitySummary where id =" + id, null);
-            return rvalue;
+            return DataSource.Execute("Delete from Activity_ActivitySummary where id =" + id, null);
         }
         /// <summary>
         /// 审核

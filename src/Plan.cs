@@ -91,8 +91,7 @@ namespace ActivityManagementLib
             {
                 sqlSB.AppendLine(" where ID=" + id);
             }
-            ReturnCode result_code = DataSource.Execute(sqlSB.ToString(), null);
-            return result_code;
+            return DataSource.Execute(sqlSB.ToString(), null);
         }
 
         /// <summary>
@@ -125,9 +124,7 @@ namespace ActivityManagementLib
         /// <returns></returns>
         public ReturnCode Delete(long id)
         {
-            ReturnCode rvalue = new ReturnCode();
-            rvalue = DataSource.Execute("Delete from Activity_Plan where id =" + id, null);
-            return rvalue;
+            return DataSource.Execute("Delete from Activity_Plan where id =" + id, null);
         }
 
         /// <summary>

@@ -76,8 +76,7 @@ namespace ActivityManagementLib
             parms.addParameter("@IsChecked", SqlDbType.TinyInt, 1, isChecked);
             parms.addParameter("@Remark", SqlDbType.NVarChar, 2000, remark);
             parms.addParameter("@UserID", SqlDbType.BigInt, 8, userID);
-            ReturnCode code = COSystemLib.DataSource.RunProc("Activity_PlanArrangementInsertMore", parms);
-            return code;
+            return COSystemLib.DataSource.RunProc("Activity_PlanArrangementInsertMore", parms);
         }
 
         /// <summary>
@@ -119,8 +118,7 @@ namespace ActivityManagementLib
             {
                 sb.AppendLine(" where ID=" + id);
             }
-            ReturnCode code = COSystemLib.DataSource.Execute(sb.ToString(), null);
-            return code;
+            return COSystemLib.DataSource.Execute(sb.ToString(), null);
 
         }
         /// <summary>
@@ -220,7 +218,7 @@ namespace ActivityManagementLib
             {
                 return "null"; // in(null) matches no row
             }
-            return string.Join(",", (ids ?? "").Split(',')
+            return string.Join(",", ids.Split(',')
                 .Select(p => long.Parse(p.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture))
                 .ToArray());
         }
@@ -232,9 +230,7 @@ namespace ActivityManagementLib
         /// <returns></returns>
         public ReturnCode Delete(long id)
         {
-            ReturnCode code = new ReturnCode();
-            code = COSystemLib.DataSource.Execute("Delete from Activity_PlanArrangement where id =" + id, null);
-            return code;
+            return COSystemLib.DataSource.Execute("Delete from Activity_PlanArrangement where id =" + id, null);
         }
  
 
