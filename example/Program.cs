@@ -9,7 +9,7 @@ using COSystemLib.Base;
 
 namespace ActivityManagementExample
 {
-    // A caller's part: a fresh database, then the jobs of Plan, PlanArrangement, ActivityProgram and ActivitySummary.
+    // A caller: a fresh database, then the calls of Plan, PlanArrangement, ActivityProgram and ActivitySummary.
     class Program
     {
         static void Main()
